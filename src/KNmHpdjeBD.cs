@@ -486,14 +486,13 @@ namespace KNmHpdjeBD
         /// Rebuilds the channel from the stored endpoint values, then logs in again with the last
         /// login data. The service contract requires a session, so a new channel has no login until
         /// this runs. Set_Appserver and ProgramLogin must have run first, or the stored values are
-        /// null. A login result of 1 is treated as failure and raised with the server's error text.
-        /// A connection error or timeout during this login returns 0 from ProgramLogin, so it does
-        /// not throw here.
+        /// null. A login result other than 1 is a failure and is raised with the server's error text,
+        /// as is a connection error or timeout during this login, which returns 0 from ProgramLogin.
         /// </summary>
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) != 1)
                 throw (new COMException(g_Txterror));
         }
 
