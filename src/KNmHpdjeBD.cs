@@ -498,12 +498,14 @@ namespace KNmHpdjeBD
 
         /// <summary>
         /// The values are stored before the channel is built so that a reconnect can reuse them.
-        /// Each call replaces the channel reference held in com.
+        /// Each call aborts the channel held in com, if any, and replaces it.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((ICommunicationObject)com).Abort();
 			var sw = new ServiceWrapper<ServiceReference.IKNmHpdjeWCF>(valueA, valueB);
 			com = sw.Channel;
         }
