@@ -36,8 +36,8 @@ namespace KNmHpdjeBD
 		private object g_data_in;
 		private object g_data_out;
 		private string g_Txterror;
-		private string g_valueA;
-		private string g_valueB;
+		private string g_host;
+		private string g_port;
 		private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
@@ -491,19 +491,20 @@ namespace KNmHpdjeBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) != 1)
                 throw (new COMException(g_Txterror));
         }
 
         /// <summary>
-        /// The values are stored before the channel is built so that a reconnect can reuse them.
+        /// valueA is the server's host and valueB its port. The values are stored before the channel
+        /// is built so that a reconnect can reuse them.
         /// Each call aborts the channel held in com, if any, and replaces it.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = valueA;
+            g_port = valueB;
             if (com != null)
                 ((ICommunicationObject)com).Abort();
 			var sw = new ServiceWrapper<ServiceReference.IKNmHpdjeWCF>(valueA, valueB);

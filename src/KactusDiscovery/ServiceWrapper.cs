@@ -3,15 +3,15 @@ using System.ServiceModel;
 namespace KactusDiscovery
 {
 	/// <summary>
-	/// Builds the channel factory for the contract T on net.tcp at valueA (host) and valueB (port).
+	/// Builds the channel factory for the contract T on net.tcp at host and port.
 	/// </summary>
 	public class ServiceWrapper<T>
 	{
 		private ChannelFactory<T> factory;
 
-		public ServiceWrapper(string valueA, string valueB)
+		public ServiceWrapper(string host, string port)
 		{
-			factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), "net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name);
+			factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), "net.tcp://" + host + ":" + port + "/" + typeof(T).Name);
 		}
 
 		public T Channel
