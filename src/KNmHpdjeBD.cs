@@ -79,7 +79,7 @@ namespace KNmHpdjeBD
 			if (CommandText == null) CommandText = "";
 			if (Params is DBNull) Params = "";
 			object[] pDataIN;
-			if (Params is object[] && !(Params is DBNull)) pDataIN = (object[])Params; else { pDataIN = new object[1]; pDataIN[0] = Params; }
+			if (Params is object[]) pDataIN = (object[])Params; else { pDataIN = new object[1]; pDataIN[0] = Params; }
 			object V;
 			try
 			{
@@ -396,8 +396,7 @@ namespace KNmHpdjeBD
             try
             {
                 object[] p = (object[])pDataIN;
-                int r = com.GenerarRMT(p);
-                return r;
+                return com.GenerarRMT(p);
             }
             catch (FaultException x)
             {
@@ -507,8 +506,7 @@ namespace KNmHpdjeBD
             g_port = valueB;
             if (com != null)
                 ((ICommunicationObject)com).Abort();
-			var sw = new ServiceWrapper<ServiceReference.IKNmHpdjeWCF>(valueA, valueB);
-			com = sw.Channel;
+			com = new ServiceWrapper<ServiceReference.IKNmHpdjeWCF>(valueA, valueB).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
